@@ -365,6 +365,9 @@ internal static class ValuablePlacement
         }
 
         public Pose WithOffset(Vector3 offset) => new(Rotation, Pivot, offset, Label, Penalty);
+        // How far the pose moves plus its penalty; lower is better.
+        public float Score => Offset.magnitude + Penalty;
+        public bool IsIdentity => Rotation == Quaternion.identity && Offset == Vector3.zero;
         /// <summary>
         /// Rotates p about Pivot, then adds Offset. With no rotation, Point(p) is p + Offset.
         /// </summary>
