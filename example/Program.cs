@@ -32,10 +32,11 @@ var valuables = new[]
 
 Level.Run(generator);
 
+Transform Child(Component c, string name) => Array.Find(c.GetComponentsInChildren<Transform>(true), t => t.name == name);
 Console.WriteLine();
-Console.WriteLine($"Extraction point tube screen: \"{point.tubeScreenText.text}\", font {point.haulGoalScreen.font.name}, " +
-                  $"area {point.transform.GetComponentsInChildren<Transform>()[^1].localScale}");
-Console.WriteLine($"Truck charge area: {charger.transform.GetComponentsInChildren<Transform>()[1].localScale}");
+Console.WriteLine($"Extraction point: tube screen \"{point.tubeScreenText.text}\", haul goal font {point.haulGoalScreen.font.name}, " +
+                  $"area {Child(point, "Extraction Area").localScale}");
+Console.WriteLine($"Truck charger: charge area {Child(charger, "Charge Area").localScale}");
 foreach (var v in valuables)
     Console.WriteLine($"{v.name}: at {v.transform.position}, upright {v.transform.rotation == Quaternion.identity}, " +
                       $"collider layer {v.GetComponentsInChildren<Collider>()[0].gameObject.layer}");
