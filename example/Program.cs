@@ -23,11 +23,11 @@ Level.Box("Low Ceiling", new Vector3(-2f, 1.8f, 4f), new Vector3(4f, 0.4f, 4f));
 var cube = new Vector3(0.4f, 0.4f, 0.4f);
 var valuables = new[]
 {
-    Level.Valuable("Valuable Ruby (EH)(Clone)", new Vector3(0f, -0.15f, 0f), cube),
-    Level.Valuable("Valuable Ruby (EH)(Clone)", new Vector3(0f, 0f, -2f), cube),
-    Level.Valuable("Valuable Nice Artifact EH", new Vector3(2.05f, 0f, -1f), cube),
-    Level.Valuable("Valuable Statue EH", new Vector3(-2f, 0f, 4f), new Vector3(0.5f, 1.5f, 0.5f)),
-    Level.Valuable("Valuable Vase", new Vector3(-3f, -0.2f, -2f), cube),
+    Level.Valuable("Valuable Ruby (EH)(Clone)", new Vector3(0f, -0.15f, 0f), cube), // sunk into the floor
+    Level.Valuable("Valuable Ruby (EH)(Clone)", new Vector3(0f, 0f, -2f), cube), // a free copy
+    Level.Valuable("Valuable Nice Artifact EH", new Vector3(2.05f, 0f, -1f), cube), // pushed into the wall
+    Level.Valuable("Valuable Statue EH", new Vector3(-2f, 0f, 4f), new Vector3(0.5f, 1.5f, 0.5f)), // under the low ceiling
+    Level.Valuable("Valuable Vase", new Vector3(-3f, -0.2f, -2f), cube), // the game's own, left alone by EchoholdOnly
 };
 
 Level.Run(generator);

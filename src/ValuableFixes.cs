@@ -12,7 +12,7 @@ internal static class ValuableFixes
 {
     // The level's own valuables carry a standalone "EH" token in their name,
     // for example "Valuable Nice Artifact EH" or "Valuable Ruby (EH)".
-    private static readonly Regex EchoholdValuableName = new(@"(^|[\s\-_])EH([\s\-_]|$)", RegexOptions.Compiled);
+    private static readonly Regex EchoholdValuableName = new(@"(^|[\s\-_(])EH([\s\-_)]|$)", RegexOptions.Compiled);
     /// <summary>
     /// Instantiated copies carry "(Clone)". It is stripped so clones match the same type name and
     /// log key.
