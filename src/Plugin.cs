@@ -40,7 +40,7 @@ public class Plugin : BaseUnityPlugin
         Log.LogInfo("Echohold Fix Plus loaded");
     }
 
-    // Told by the name of the level being played, so a renamed copy such as "Level - Echohold" counts.
+    // Told by the name of the level being played, which holds "Echohold" in any case.
     internal static bool IsEchoholdLevel() =>
         LevelGenerator.Instance != null &&
         LevelGenerator.Instance.levelName?.Contains("Echohold", System.StringComparison.OrdinalIgnoreCase) == true;
