@@ -76,10 +76,10 @@ public static class Physics
         distance = float.MaxValue;
         for (int axis = 0; axis < 3; axis++)
         {
-            float plus = b.max[axis] - a.min[axis], minus = a.max[axis] - b.min[axis];
-            if (Math.Min(plus, minus) >= distance)
+            float plus = b.max[axis] - a.min[axis], minus = a.max[axis] - b.min[axis], depth = Math.Min(plus, minus);
+            if (depth >= distance)
                 continue;
-            distance = Math.Min(plus, minus);
+            distance = depth;
             var unit = new Vector3(axis == 0 ? 1f : 0f, axis == 1 ? 1f : 0f, axis == 2 ? 1f : 0f);
             direction = plus < minus ? unit : unit * -1f;
         }
