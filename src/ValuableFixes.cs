@@ -167,8 +167,8 @@ internal static class ValuablePlacement
         float gap = CeilingGap(shape);
         // The height uses colliders only; renderers sticking out do not make a valuable count as
         // tall.
-        bool exposed = layDown && shape.ColliderBox.size.y >= TallHeight && gap < Plugin.LowCeilingGap.Value;
-        if (!stuck && !exposed)
+        bool underLowCeiling = layDown && shape.ColliderBox.size.y >= TallHeight && gap < Plugin.LowCeilingGap.Value;
+        if (!stuck && !underLowCeiling)
             return;
 
         var pivot = shape.Box.center;
@@ -184,7 +184,7 @@ internal static class ValuablePlacement
         };
 
         // Upright, as placed or turned around the vertical axis
-        var sideOn = new List<Pose>
+        var upright = new List<Pose>
         {
             identity,
             new Pose(Quaternion.AngleAxis(180f, Vector3.up), pivot, Vector3.zero, "turned 180", 0.25f),
@@ -193,20 +193,20 @@ internal static class ValuablePlacement
         };
 
         // Against a low ceiling the laying down poses are tried first.
-        Pose? useful = null;
+        Pose? chosen = null;
         // A laid-down pose is tried first against a low ceiling. Upright poses come next, and only
         // if the valuable is stuck.
-        if (exposed) useful = SearchFree(shape, layOnSide) ?? Resolve(shape, layOnSide);
-        if (!useful.HasValue && stuck) { useful = SearchFree(shape, sideOn) ?? Resolve(shape, sideOn); }
+        if (underLowCeiling) chosen = SearchFree(shape, layOnSide) ?? Resolve(shape, layOnSide);
+        if (!chosen.HasValue && stuck) { chosen = SearchFree(shape, upright) ?? Resolve(shape, upright); }
 
-        if (!useful.HasValue)
+        if (!chosen.HasValue)
         {
             Plugin.Log.LogDebug($"{name}: no free spot found (depth {state.Depth:F2} m, hidden parts {state.Hidden}, ceiling gap {gap:F2} m)");
             return;
         }
 
         // Settle returns the pose unchanged when lowering would make it collide again.
-        var pose = Settle(shape, useful.Value);
+        var pose = Settle(shape, chosen.Value);
         // Nothing is moved when the chosen pose does no rotation and no move.
         if (pose.IsIdentity)
             return;
@@ -215,7 +215,7 @@ internal static class ValuablePlacement
         var point = pose.Point(transform.position);
         var rotation = pose.Rotation * transform.rotation;
         // How far the transform ends up from where it was.
-        float gap2 = (point - transform.position).magnitude;
+        float moved = (point - transform.position).magnitude;
 
         // Moved through the grab object when there is one.
         var grab = valuable.GetComponent<PhysGrabObject>();
@@ -230,7 +230,7 @@ internal static class ValuablePlacement
             ? $"only {gap:F2} m to the ceiling"
             : $"{state.Depth:F2} m inside a wall/floor" + (state.Hidden > 0 ? $", {state.Hidden} part(s) through a wall" : string.Empty);
         string how = string.IsNullOrEmpty(pose.Label) ? string.Empty : pose.Label + ", ";
-        Plugin.Log.LogDebug($"{name}: {reason} -> {how}moved {gap2:F2} m");
+        Plugin.Log.LogDebug($"{name}: {reason} -> {how}moved {moved:F2} m");
     }
 
     // The collider and renderer boxes of one valuable
