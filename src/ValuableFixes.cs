@@ -192,7 +192,6 @@ internal static class ValuablePlacement
             new Pose(Quaternion.AngleAxis(-90f, Vector3.up), pivot, Vector3.zero, "turned 90", 0.3f),
         };
 
-        // Against a low ceiling the laying down poses are tried first.
         Pose? chosen = null;
         // A laid-down pose is tried first against a low ceiling. Upright poses come next, and only
         // if the valuable is stuck.
@@ -277,12 +276,11 @@ internal static class ValuablePlacement
         var points = new List<Vector3> { full.center };
         points.AddRange(colliders.Select(c => c.bounds.center));
         points.AddRange(renderers.Select(r => r.bounds.center));
-        var ownSet = new HashSet<Collider>(colliders);
 
         return new Shape
         {
             Own = colliders,
-            OwnSet = ownSet,
+            OwnSet = new HashSet<Collider>(colliders),
             Origin = valuable.transform.position + Vector3.up * 0.05f,
             Box = full,
             ColliderBox = collider,
